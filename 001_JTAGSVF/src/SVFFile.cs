@@ -905,9 +905,8 @@ namespace JTAG.SVF
                     data = new byte[byteLength];
             }
 
-            // The forward pass only counts digits and checks that the data ends in ')'. A line
-            // break inside the data also ends this count, so the check below rejects it at this
-            // point.
+            // The forward pass only counts digits and checks that the data ends in ')'. The buffer
+            // steps over line breaks, so digits continued on the next line are counted too.
             while (true)
             {
                 ch = buffer.GetByte();

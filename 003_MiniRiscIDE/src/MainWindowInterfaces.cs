@@ -1,8 +1,6 @@
 using System;
 using MiniRISCv2Assembler.Assembler;
 using JTAG.SVF;
-using JTAG.TapController;
-using MiniRisc_IDE.Simulator.Controling;
 using MiniRisc_IDE.LogsysPanel.Serial;
 using MiniRisc_IDE.Peripherals.Controlling;
 using MiniRisc_IDE;

@@ -6,12 +6,11 @@ using LogsysUSB;
 using LogsysDevCable;
 using JTAG;
 using JTAG.SVF;
-using JTAG.BSDL;
 using System.Threading;
 using System.ComponentModel;
 using System.IO;
 using MiniRisc_IDE.Peripherals.Controlling;
-using MiniRisc_IDE.Peripherals.Controlling.Usrt;
+using static MiniRisc_IDE.Peripherals.Controlling.Usrt;
 using Utils.SerialPort;
 
 namespace MiniRisc_IDE.LogsysPanel
@@ -439,8 +438,8 @@ namespace MiniRisc_IDE.LogsysPanel
                     jtag.Close();
                     jtag.TDOMode = TDOMode.OnAlways;
                     jtag.Open();
-                    jtag.IREndState = TAPControllerState.IDLE;
-                    jtag.DREndState = TAPControllerState.IDLE;
+                    jtag.IREndState = TAPControllerState.Run_Test_Idle;
+                    jtag.DREndState = TAPControllerState.Run_Test_Idle;
                     // 28-bit data word: the command nibble sits in data[3] and the 16-bit value in
                     // data[1..0]. Command 0x04 with value 1 is the breakpoint-enable write in
                     // JtagCommunicator.
@@ -474,8 +473,8 @@ namespace MiniRisc_IDE.LogsysPanel
                     jtag.Close();
                     jtag.TDOMode = TDOMode.OnAlways;
                     jtag.Open();
-                    jtag.IREndState = TAPControllerState.IDLE;
-                    jtag.DREndState = TAPControllerState.IDLE;
+                    jtag.IREndState = TAPControllerState.Run_Test_Idle;
+                    jtag.DREndState = TAPControllerState.Run_Test_Idle;
                     // Break (0x03), then assert reset (0x02 with value 1), hold it for 100 ms, and
                     // release it. This leaves the processor halted at its reset state.
                     data[3] = 0x03; data[2] = 0x00; data[1] = 0x00; data[0] = 0x01;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using MiniRisc_IDE.Simulator;
-using MiniRisc_IDE.Simulator.Exceptions;
 using JTAG.SVF;
 
 namespace MiniRisc_IDE.Simulator

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Utils.SerialPort;
 
-using MiniRisc_IDE.Peripherals.Controlling.Usrt;
+using static MiniRisc_IDE.Peripherals.Controlling.Usrt;
 using System.Threading;
 
 using Microsoft.Win32;
