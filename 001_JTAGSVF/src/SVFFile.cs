@@ -1570,11 +1570,12 @@ namespace JTAG.SVF
                 pos = buffer.Tell;
                 kw = keywords.Contains(buffer, charsBefore, endChars);
 
-                // A MAXIMUM value is read as a real number only. The SEC keyword after it is not
-                // read here, so it is left for the ENDSTATE check below.
+                // A MAXIMUM value is a real number followed by SEC.
                 if (kw == (int)Keyword.MAXIMUM)
                 {
                     maxTime = GetRealNumber();
+                    if (keywords.Contains(buffer, charsBefore, endChars) != (int)Keyword.SEC)
+                        throw new SVFException("RUNTEST - Invalid keyword.", buffer.LineNumber);
                     maxExists = true;
                 }
                 else
