@@ -37,7 +37,7 @@ namespace MiniRiscIDE.Tests
 
         static List<AssemblerMessage> Assemble(string dir, string source, out int errors)
         {
-            File.WriteAllText(Path.Combine(dir, "prog.s"), source);
+            File.WriteAllText(Path.Combine(dir, "prog.s"), source, new System.Text.UTF8Encoding(false));
             List<AssemblerMessage> messages = new List<AssemblerMessage>();
             Assembler assembler = new Assembler();
             assembler.Message += (sender, m) => messages.Add(m);
@@ -64,6 +64,17 @@ namespace MiniRiscIDE.Tests
             Assert.Contains("jnz     loop[03]", File.ReadAllText(Path.Combine(dir, "prog.lst")));
             Assert.Contains("SDR 28 TDI (D00C005)", File.ReadAllText(Path.Combine(dir, "prog.svf")));
             Assert.True(File.Exists(Path.Combine(dir, "prog.dbgdat")));
+        }
+
+        [Fact]
+        public void AssemblesASourceSavedWithAByteOrderMark()
+        {
+            string dir = NewDirectory();
+            int errors;
+            Assemble(dir, "\uFEFF    CODE\n    NOP\n", out errors);
+
+            Assert.Equal(0, errors);
+            Assert.Contains("nop", File.ReadAllText(Path.Combine(dir, "prog.lst")));
         }
 
         [Theory]

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Text;
 using System.Windows.Forms;
 using JTAG.SVF;
 using LogsysUSB;
@@ -201,7 +200,7 @@ namespace MiniRisc_IDE
         private void redo_Click(object sender, EventArgs e) { editor.Redo(); }
         private void cut_Click(object sender, EventArgs e) { editor.Cut(); }
         private void copy_Click(object sender, EventArgs e) { editor.Copy(); }
-        private void paste_Click(object sender, EventArgs e) { editor.Paste(); }
+        private void paste_Click(object sender, EventArgs e) { editor.Paste(DataFormats.GetFormat(DataFormats.Text)); }
         private void comment_Click(object sender, EventArgs e) { CommentSelectedLines(true); }
         private void uncomment_Click(object sender, EventArgs e) { CommentSelectedLines(false); }
 
@@ -210,27 +209,26 @@ namespace MiniRisc_IDE
         /// </summary>
         private void CommentSelectedLines(bool comment)
         {
-            int firstLine = editor.GetLineFromCharIndex(editor.SelectionStart);
-            int lastLine = editor.GetLineFromCharIndex(editor.SelectionStart + Math.Max(editor.SelectionLength - 1, 0));
-            int start = editor.GetFirstCharIndexFromLine(firstLine);
-            int end = lastLine + 1 < editor.Lines.Length ? editor.GetFirstCharIndexFromLine(lastLine + 1) - 1 : editor.TextLength;
+            string text = editor.Text;
+            int selectionStart = editor.SelectionStart;
+            int start = selectionStart == 0 ? 0 : text.LastIndexOf('\n', selectionStart - 1) + 1;
+            int end = text.IndexOf('\n', Math.Min(selectionStart + Math.Max(editor.SelectedText.Length - 1, 0), text.Length));
+            if (end < 0)
+                end = text.Length;
 
-            StringBuilder lines = new StringBuilder();
-            for (int i = firstLine; i <= lastLine; i++)
+            string[] lines = text.Substring(start, end - start).Split('\n');
+            for (int i = 0; i < lines.Length; i++)
             {
-                string line = editor.Lines[i];
                 if (comment)
-                    line = ";" + line;
-                else if (line.StartsWith(";"))
-                    line = line.Substring(1);
-                lines.Append(line);
-                if (i < lastLine)
-                    lines.Append("\n");
+                    lines[i] = ";" + lines[i];
+                else if (lines[i].StartsWith(";"))
+                    lines[i] = lines[i].Substring(1);
             }
 
+            string result = string.Join("\n", lines);
             editor.Select(start, end - start);
-            editor.SelectedText = lines.ToString();
-            editor.Select(start, lines.Length);
+            editor.SelectedText = result;
+            editor.Select(start, result.Length);
         }
 
         private void insertRegisters_Click(object sender, EventArgs e)

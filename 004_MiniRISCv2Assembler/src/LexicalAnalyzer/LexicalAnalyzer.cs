@@ -352,8 +352,11 @@ namespace MiniRISCv2Assembler.LexicalAnalyzer
             this.lineNumber = 0;
             this.symbolType = SymbolType.Unknown;
 
-            // Read first line from source file
+            // Read first line from source file. After the seek the reader no longer skips a
+            // byte order mark, so it is dropped here.
             ReadNextLine();
+            if (this.currentLine != null && this.currentLine.Length > 0 && this.currentLine[0] == '\uFEFF')
+                this.currentLine = this.currentLine.Substring(1);
         }
 
         /// <summary>
