@@ -168,7 +168,7 @@ namespace MiniRisc_IDE
         public void SetBreakPointEnabled(bool enabled)
         {
             communicator.SetBreakPointEnable(enabled);
-            breakPointsEnabled = true;
+            breakPointsEnabled = enabled;
         }
 
         public void SetBreakPoint(byte address, bool value)
