@@ -789,6 +789,10 @@ namespace MiniRisc_IDE.Simulator
                         pc++;
                     }
                 }
+                else if (code == 0xe) // NOP
+                {
+                    pc++;
+                }
             
         }
 
