@@ -182,7 +182,7 @@ namespace MiniRisc_IDE
                 e.Cancel = true;
                 return;
             }
-            autoStepTimer.Stop();
+            StopTarget();
             controller.Disconnect();
         }
 

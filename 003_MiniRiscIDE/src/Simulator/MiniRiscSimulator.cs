@@ -23,7 +23,7 @@ namespace MiniRisc_IDE.Simulator
         /// </summary>
         private const int WAIT_TIME_BETWEEN_BURSTS = 200;
         private Controller controller;
-        private Thread runningThread;
+        private volatile Thread runningThread;
         private MiniRiscSystem system;
         private Boolean isRunning;
         private CompilerMessageEventDelegate eventMessageDelegate;
@@ -189,10 +189,10 @@ namespace MiniRisc_IDE.Simulator
          */
         private void ProcessorSimulator()
         {
-            // This loop never ends on its own. It stops only when Stop aborts the thread, which
-            // makes Stop the only exit.
+            // The loop ends when Stop lets go of this thread, which makes Stop the only exit.
             uint counter = 0;
-            while (true)
+            Thread self = Thread.CurrentThread;
+            while (runningThread == self)
             {
                 system.Tick();
                 if (system.IsBreaked)
@@ -253,11 +253,8 @@ namespace MiniRisc_IDE.Simulator
         public override void Stop()
         {
             system.RunningState = RunningStates.Stopping;
-            // Thread.Abort can stop the thread in the middle of a tick, so the system state may be
-            // left partly updated.
-            runningThread.Abort();
-            // The field is cleared so that ProgramDevice creates a new thread. A Thread object
-            // that has been aborted cannot be started again.
+            // Clearing the field ends the thread's loop after its current tick (aborting the
+            // thread can crash the Mono runtime), and makes ProgramDevice create a new thread.
             runningThread = null;
         }
 

@@ -812,7 +812,10 @@ namespace MiniRisc_IDE.Simulator
         public void Tick()
         {
             isBreaked = false;
-            switch (runningState)
+            // The state is read once: a change made by the UI thread during this tick is left
+            // for the next tick, so a Break is always reported.
+            RunningStates state = runningState;
+            switch (state)
             {
                 case RunningStates.Breaked:
                     if (lastState != RunningStates.Breaked)
@@ -845,7 +848,7 @@ namespace MiniRisc_IDE.Simulator
                     break;
             }
 
-            lastState = runningState;
+            lastState = (runningState == state || isBreaked || state == RunningStates.Stopping) ? runningState : state;
 
             bool ints = false;
             // step all peripherals so they are simulated
