@@ -361,13 +361,13 @@ namespace MiniRisc_IDE
             if (info != null && info.sourceRows != null && pc < info.sourceRows.Length)
             {
                 currentLine = info.sourceRows[pc] - 1;
-                if (currentLine >= 0 && currentLine < editor.Lines.Length)
-                {
-                    editor.Select(editor.GetFirstCharIndexFromLine(currentLine), 0);
-                    editor.ScrollToCaret();
-                }
             }
             MarkLines();
+            if (currentLine >= 0 && currentLine < editor.Lines.Length)
+            {
+                editor.Select(editor.GetFirstCharIndexFromLine(currentLine), editor.Lines[currentLine].Length);
+                editor.ScrollToCaret();
+            }
             UpdateCommands();
         }
 
@@ -400,22 +400,24 @@ namespace MiniRisc_IDE
             loadingText = true;
             editor.SelectAll();
             editor.SelectionBackColor = editor.BackColor;
+            editor.SelectionColor = editor.ForeColor;
             DebugInfo info = controller.GetDebugInfo();
             if (info != null && info.sourceRows != null)
                 for (int pc = 0; pc < info.sourceRows.Length && pc < controller.BreakPoints.Length; pc++)
                     if (controller.BreakPoints[pc])
-                        MarkLine(info.sourceRows[pc] - 1, Color.LightCoral);
-            MarkLine(currentLine, Color.Yellow);
+                        MarkLine(info.sourceRows[pc] - 1, Color.LightCoral, Color.Red);
+            MarkLine(currentLine, Color.Yellow, editor.ForeColor);
             editor.Select(start, length);
             loadingText = wasLoading;
         }
 
-        private void MarkLine(int line, Color color)
+        private void MarkLine(int line, Color backColor, Color foreColor)
         {
             if (line < 0 || line >= editor.Lines.Length)
                 return;
             editor.Select(editor.GetFirstCharIndexFromLine(line), editor.Lines[line].Length);
-            editor.SelectionBackColor = color;
+            editor.SelectionBackColor = backColor;
+            editor.SelectionColor = foreColor;
         }
 
         private void UpdateCommands()
