@@ -238,7 +238,10 @@ namespace MiniRisc_IDE
                 MessageBox.Show("The register mapping could not be loaded.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-            new RegisterAddressForm().Show(delegate(PeripheralMapping mapping) { editor.SelectedText = mapping.ToString(); });
+            RegisterAddressForm form = new RegisterAddressForm();
+            // The form hides itself to return; under Mono only a dialog result ends ShowDialog.
+            form.VisibleChanged += delegate { if (!form.Visible) form.DialogResult = DialogResult.OK; };
+            form.Show(delegate(PeripheralMapping mapping) { editor.SelectedText = mapping.ToString(); });
         }
         #endregion
 
