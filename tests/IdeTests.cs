@@ -125,5 +125,60 @@ namespace MiniRiscIDE.Tests
                 Assert.Contains("completed with 0 error(s)", ide.Find<TextBox>("outputBox").Text);
             }
         }
+
+        /// <summary>
+        /// Runs answer on the first open form of type T once it is shown, while the main window
+        /// waits in a dialog.
+        /// </summary>
+        static void Answer<T>(Action<Form> answer) where T : Form
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is T && !(f is MainForm) && f.Visible);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                answer(dialog);
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void AboutBoxOpensAndCloses()
+        {
+            using (Ide ide = new Ide())
+            {
+                string text = null;
+                Answer<AboutForm>(about =>
+                {
+                    text = about.Controls.OfType<Label>().Single().Text;
+                    about.Controls.OfType<Button>().Single().PerformClick();
+                });
+                ide.Click("aboutMenuItem");
+                Assert.StartsWith("MiniRISC IDE", text);
+            }
+        }
+
+        [Fact]
+        public void UnsavedChangesAreOfferedForSavingAndCancelKeepsThem()
+        {
+            using (Ide ide = new Ide())
+            {
+                string path = ide.UseFile("    CODE\n");
+                Answer<Form>(prompt =>
+                {
+                    Assert.Contains(prompt.Controls.OfType<Control>(), c => c.Text == "Cancel");
+                    prompt.Controls.OfType<Button>().First(b => b.Text == "Cancel").PerformClick();
+                });
+                ide.Click("openMenuItem");
+                Assert.True(ide.Controller.SourceChanged);
+                Assert.False(File.Exists(path));
+
+                Answer<Form>(prompt => prompt.Controls.OfType<Button>().First(b => b.Text == "Yes").PerformClick());
+                ide.Form.Close();
+                Assert.Equal("    CODE\n", File.ReadAllText(path));
+            }
+        }
     }
 }
