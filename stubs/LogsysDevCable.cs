@@ -25,11 +25,6 @@ namespace DeviceDatabase
         {
             this.path = path;
         }
-
-        public string Path
-        {
-            get { return path; }
-        }
     }
 }
 

@@ -32,8 +32,8 @@ namespace LogsysUSB
     public delegate void LogsysUSBDeviceRemovedDelegate(object sender, EventArgs e);
 
     public enum USBTransferDirection { OUT, IN }
-    public enum USBRequestType { Standard, Class, Vendor }
-    public enum Recipient { Device, Interface, Endpoint, Other }
+    public enum USBRequestType { Vendor }
+    public enum Recipient { Device }
     public enum USBTransferState { PENDING, COMPLETED }
 
     public class USBSetupPacket

@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 
 namespace Utils.SerialPort
 {
-    public enum StopBits { StopBits1, StopBits1_5, StopBits2 }
-    public enum Parity { NoParity, OddParity, EvenParity }
+    public enum StopBits { StopBits1 }
+    public enum Parity { NoParity }
     public enum Handshake { None }
 
     public struct SerialLineControl
