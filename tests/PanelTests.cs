@@ -43,6 +43,16 @@ namespace MiniRiscIDE.Tests
             Raise(box, "LostFocus", EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Types the character as the keyboard does: a WM_CHAR message to the control.
+        /// </summary>
+        static void Key(Control control, char key)
+        {
+            object[] message = { Message.Create(control.Handle, 0x0102, (IntPtr)key, IntPtr.Zero) };
+            control.GetType().GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, message);
+            Application.DoEvents();
+        }
+
         static void Run(Ide ide, Func<bool> until)
         {
             ide.Click("runButton");
@@ -196,14 +206,17 @@ namespace MiniRiscIDE.Tests
                 int first = memory.Text.IndexOf("12 34");
                 Assert.True(first > 0);
                 System.Drawing.Point at = memory.GetPositionFromCharIndex(first);
-                Raise(memory, "MouseClick", new MouseEventArgs(MouseButtons.Left, 1, at.X + 2, at.Y, 0));
-                int selected = (int)Ide.Field(memory, "selectedByte");
+                Raise(memory, "GotFocus", EventArgs.Empty);
+                Raise(memory, "MouseClick", new MouseEventArgs(MouseButtons.Left, 1, at.X + 2, at.Y + 3, 0));
                 TextBox edit = memory.Controls.OfType<TextBox>().Single();
                 Assert.True(edit.Visible);
                 edit.Text = "77";
                 Raise(edit, "KeyDown", new KeyEventArgs(Keys.Enter));
-                Assert.Equal(0x77, ide.Controller.GetMemoryData()[selected]);
+                Assert.Equal(0x77, ide.Controller.GetMemoryData()[0]);
                 Assert.Equal(0x34, ide.Controller.GetMemoryData()[1]);
+                edit.Text = "56";
+                Raise(edit, "KeyDown", new KeyEventArgs(Keys.Enter));
+                Assert.Equal(0x56, ide.Controller.GetMemoryData()[1]);
             }
         }
 
@@ -217,15 +230,21 @@ namespace MiniRiscIDE.Tests
                 ide.Find<TabControl>("peripheralTabs").SelectedTab = (TabPage)ide.Form.UsrtPage;
                 Assert.True(ide.Form.UsrtPage.Enabled);
                 ide.Click("runButton");
-                Raise(terminal, "KeyPress", new KeyPressEventArgs('A'));
+                CheckBox echo = ide.Form.UsrtPage.Controls.OfType<CheckBox>().First(b => b.Text == "Echo");
+                echo.Checked = true;
+                Key(terminal, 'A');
                 Ide.Pump(() => terminal.Text.Contains("B"));
-                Assert.Equal("B", terminal.Text);
+                Assert.Equal("AB", terminal.Text);
+                echo.Checked = false;
+                Key(terminal, 'B');
+                Ide.Pump(() => terminal.Text.Contains("C"));
+                Assert.Equal("ABC", terminal.Text);
 
                 TextBox byteBox = ide.Form.UsrtPage.Controls.OfType<TextBox>().First(b => b != terminal);
                 byteBox.Text = "30";
                 ide.Form.UsrtPage.Controls.OfType<Button>().First(b => b.Text == "Send byte").PerformClick();
                 Ide.Pump(() => terminal.Text.Contains("1"));
-                Assert.Equal("B1", terminal.Text);
+                Assert.Equal("ABC1", terminal.Text);
 
                 ide.Form.UsrtPage.Controls.OfType<RadioButton>().First(b => b.Text == "Binary").Checked = true;
                 Assert.Equal("", terminal.Text);

@@ -109,8 +109,8 @@ namespace BrameTra
 		protected override void OnGotFocus(EventArgs e)
 		{
 			base.OnGotFocus(e);
-			// ReadOnly keeps the caret, so it is hidden each time focus arrives.
-			HideCaret (Handle);
+			// ReadOnly keeps the caret, so it is hidden each time focus arrives (user32 is Windows only).
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT) HideCaret (Handle);
 		}
 
 		protected override void OnPaint(PaintEventArgs pe)
@@ -298,8 +298,9 @@ namespace BrameTra
 
 		private int GetLineIndex(int x, int y)
 		{
-			// Subtracts the column-index header and the dashed rule that precede the data lines.
-			return GetLineFromCharIndex(GetCharIndexFromPosition(new Point(x, y))) - 2;
+			// Subtracts the column-index header and the dashed rule that precede the data lines,
+			// counting from the first line's number (Mono numbers a TextBox's lines from 1).
+			return GetLineFromCharIndex(GetCharIndexFromPosition(new Point(x, y))) - GetLineFromCharIndex(0) - 2;
 		}
 		private int GetCharIndex(int x, int y)
 		{

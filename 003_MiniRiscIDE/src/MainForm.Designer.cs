@@ -571,7 +571,6 @@ namespace MiniRisc_IDE
             this.usrtTextBox.Location = new System.Drawing.Point(104, 3);
             this.usrtTextBox.Multiline = true;
             this.usrtTextBox.Name = "usrtTextBox";
-            this.usrtTextBox.ReadOnly = true;
             this.usrtTextBox.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.usrtTextBox.Size = new System.Drawing.Size(644, 198);
             // 
