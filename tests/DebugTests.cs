@@ -73,6 +73,8 @@ namespace MiniRiscIDE.Tests
 
                 ide.Click("breakPointsEnabledMenuItem");
                 Assert.False(ide.Controller.BreakPointsEnabled);
+                ide.Click("resetButton");
+                Ide.Pump(() => ide.Controller.GetPCValue() == 0 && CurrentLine(ide) == 2);
                 ide.Click("runButton");
                 Ide.Pump(() => ide.Controller.GetInstructionCounter() > 1000);
                 Assert.True(Running(ide));
@@ -90,6 +92,23 @@ namespace MiniRiscIDE.Tests
                 Assert.False(ide.Item("runButton").Enabled);
                 Assert.False(ide.Item("stepButton").Enabled);
                 Assert.False(ide.Controller.BreakPoints[2]);
+            }
+        }
+
+        [Fact]
+        public void EveryDownloadReportsItsBreak()
+        {
+            using (Ide ide = new Ide())
+            {
+                Start(ide, Program);
+                ide.Click("stepButton");
+                Ide.Pump(() => CurrentLine(ide) == 3);
+
+                Start(ide, "; second\n" + Program);
+                Assert.Equal(3, CurrentLine(ide));
+                Assert.Equal(0, ide.Controller.GetPCValue());
+                Assert.Equal(0, ide.Controller.GetInstructionCounter());
+                Assert.True(ide.Form.PeripheralsContainer.Controls[0].Enabled);
             }
         }
 

@@ -115,18 +115,19 @@ namespace MiniRisc_IDE.Simulator
         }
 
         /// <summary>
-        /// Resets program counter, stack pointer, flags and counters, and leaves the core breaked.
-        /// RAM, registers and peripherals keep their contents.
+        /// Resets program counter, stack pointer, flags and counters, and leaves the core breaked,
+        /// a break that the next tick reports. RAM, registers and peripherals keep their contents.
         /// </summary>
         internal void Init(bool clearBreakpoints)
         {
             pc = 0;
             sp = 0;
             ClearCounters();
-            breakpointsEnabled = true;
+            lastState = RunningStates.Stopping;
             // erase all breakpoints
             if (clearBreakpoints)
             {
+                breakpointsEnabled = true;
                 for (int i = 0; i < breakpoints.Length; i++)
                 {
                     breakpoints[i] = false;
