@@ -68,6 +68,43 @@ namespace MiniRiscIDE.Tests
             }
         }
 
+        /// <summary>
+        /// Answers the next file dialog with the path and its OK button ("Open" or "Save").
+        /// </summary>
+        static void ChooseFile(string path, string button)
+        {
+            Answer<Form>(dialog =>
+            {
+                dialog.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = path;
+                dialog.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+            });
+        }
+
+        [Fact]
+        public void UndoKeepsToTheOpenedOrNewFile()
+        {
+            using (Ide ide = new Ide())
+            {
+                string other = Path.Combine(AssemblerTests.NewDirectory(), "other.s");
+                File.WriteAllText(other, "    CODE\n    NOP\n");
+                ide.UseFile("    CODE\n");
+                ide.Editor.Select(ide.Editor.TextLength, 0);
+                ide.Editor.SelectedText = "typed in A";
+                ide.Click("saveMenuItem");
+
+                ChooseFile(other, "Open");
+                ide.Click("openMenuItem");
+                ide.Click("undoMenuItem");
+                ide.Click("redoMenuItem");
+                Assert.Equal("    CODE\n    NOP\n", ide.Editor.Text);
+
+                ChooseFile(Path.Combine(AssemblerTests.NewDirectory(), "new.s"), "Save");
+                ide.Click("newMenuItem");
+                ide.Click("undoMenuItem");
+                Assert.Equal("", ide.Editor.Text);
+            }
+        }
+
         [Fact]
         public void SavesTheSourceAndShowsItsPath()
         {
@@ -93,17 +130,24 @@ namespace MiniRiscIDE.Tests
                 ide.Editor.Text = "start\nend";
                 ide.Editor.Select(6, 0);
                 Timer answer = new Timer { Interval = 50 };
+                bool laidOut = false;
                 answer.Tick += delegate
                 {
                     Form dialog = Application.OpenForms.OfType<RegisterAddressForm>().FirstOrDefault();
                     if (dialog == null || !dialog.Visible)
                         return;
                     answer.Stop();
-                    dialog.Controls.Find("registersPanel", true)[0].Controls.OfType<CheckBox>().First().Checked = true;
+                    Control list = dialog.Controls.Find("registersPanel", true)[0];
+                    int buttonsTop = dialog.Controls.Find("buttonsPanel", true)[0].Top;
+                    laidOut = list.Controls.OfType<CheckBox>().All(c => list.Top + c.Bottom <= buttonsTop
+                        && dialog.ClientRectangle.Contains(new System.Drawing.Rectangle(list.Left + c.Left, list.Top + c.Top, c.Width, c.Height)));
+                    list.Controls.OfType<CheckBox>().First().Checked = true;
                     ((Button)dialog.Controls.Find("btnOk", true)[0]).PerformClick();
                 };
                 answer.Start();
                 ide.Click("insertRegistersMenuItem");
+
+                Assert.True(laidOut);
 
                 Assert.StartsWith("start\nDEF LD  0x80", ide.Editor.Text);
                 Assert.EndsWith("(írható/olvasható)\nend", ide.Editor.Text);

@@ -123,6 +123,7 @@ namespace MiniRisc_IDE
         {
             loadingText = true;
             editor.Text = controller.GetSource();
+            editor.ClearUndo();
             loadingText = false;
             compiled = false;
             currentLine = -1;

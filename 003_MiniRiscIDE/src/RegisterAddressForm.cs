@@ -40,6 +40,10 @@ namespace MiniRisc_IDE
                 registersPanel.Controls.Add(check);
                 checkBoxes.Add(check);
             }
+            // The form grows by the list's height itself (auto-size does not under Mono), and the
+            // anchored buttons move down below the list.
+            AutoSize = false;
+            Height += count;
 
         }
 
