@@ -129,22 +129,16 @@ namespace MiniRiscIDE.Tests
                 Ide.Pump(() => PeripheralMappingSerializer.Instance.IsInitialized);
                 ide.Editor.Text = "start\nend";
                 ide.Editor.Select(6, 0);
-                Timer answer = new Timer { Interval = 50 };
                 bool laidOut = false;
-                answer.Tick += delegate
+                Answer<RegisterAddressForm>(dialog =>
                 {
-                    Form dialog = Application.OpenForms.OfType<RegisterAddressForm>().FirstOrDefault();
-                    if (dialog == null || !dialog.Visible)
-                        return;
-                    answer.Stop();
                     Control list = dialog.Controls.Find("registersPanel", true)[0];
                     int buttonsTop = dialog.Controls.Find("buttonsPanel", true)[0].Top;
                     laidOut = list.Controls.OfType<CheckBox>().All(c => list.Top + c.Bottom <= buttonsTop
                         && dialog.ClientRectangle.Contains(new System.Drawing.Rectangle(list.Left + c.Left, list.Top + c.Top, c.Width, c.Height)));
                     list.Controls.OfType<CheckBox>().First().Checked = true;
                     ((Button)dialog.Controls.Find("btnOk", true)[0]).PerformClick();
-                };
-                answer.Start();
+                });
                 ide.Click("insertRegistersMenuItem");
 
                 Assert.True(laidOut);
