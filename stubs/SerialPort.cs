@@ -83,7 +83,7 @@ namespace Utils.SerialPort
         /// </summary>
         public IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
-            Task<int> read = Task.Delay(Timeouts.ReadTotalTimeoutConstant).ContinueWith(t => 0);
+            Task<int> read = Task.Delay(Timeouts.ReadTotalTimeoutConstant).ContinueWith((t, s) => 0, state);
             read.ContinueWith(t => { if (isOpen && callback != null) callback(t); });
             return read;
         }

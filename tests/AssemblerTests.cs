@@ -11,6 +11,7 @@ namespace MiniRiscIDE.Tests
         public const string Program =
             "DEF LD 0x80\n" +
             "    DATA\n" +
+            "DEF SW 0x81\n" +
             "values: DB 0x12, 0x34, \"AB\"\n" +
             "    CODE\n" +
             "start: MOV r0, #5\n" +
@@ -62,6 +63,7 @@ namespace MiniRiscIDE.Tests
             Assert.Equal("E000", code[0x40]);
             Assert.Equal(new[] { "12", "34", "41", "42" }, File.ReadAllLines(Path.Combine(dir, "prog.data.hex")).Take(4));
             Assert.Contains("jnz     loop[03]", File.ReadAllText(Path.Combine(dir, "prog.lst")));
+            Assert.Matches(@"D 00\s+values:", File.ReadAllText(Path.Combine(dir, "prog.lst")));
             Assert.Contains("SDR 28 TDI (D00C005)", File.ReadAllText(Path.Combine(dir, "prog.svf")));
             Assert.True(File.Exists(Path.Combine(dir, "prog.dbgdat")));
         }

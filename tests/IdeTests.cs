@@ -71,7 +71,7 @@ namespace MiniRiscIDE.Tests
         /// <summary>
         /// Answers the next file dialog with the path and its OK button ("Open" or "Save").
         /// </summary>
-        static void ChooseFile(string path, string button)
+        internal static void ChooseFile(string path, string button)
         {
             Answer<Form>(dialog =>
             {

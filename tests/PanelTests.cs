@@ -135,6 +135,11 @@ namespace MiniRiscIDE.Tests
                 Assert.Equal(0x03, ide.Controller.GetRegistersData()[1]);
                 Assert.Equal(0x00, ide.Controller.GetInput(0x86));
                 Assert.True(ide.Controller.GetInterruptCounter() >= 1);
+
+                DebugTests.Start(ide, "    CODE\n    MOV r0, #0x0C\n    MOV 0x84, r0\n    MOV r0, #0x0F\n    MOV 0x86, r0\nloop: JMP loop\n");
+                Run(ide, () => ide.Controller.GetPCValue() == 4);
+                Assert.Equal(0x0C, ide.Controller.GetInput(0x84));
+                Assert.Equal(0x00, ide.Controller.GetInput(0x86));
             }
         }
 
@@ -217,12 +222,20 @@ namespace MiniRiscIDE.Tests
                 edit.Text = "56";
                 Raise(edit, "KeyDown", new KeyEventArgs(Keys.Enter));
                 Assert.Equal(0x56, ide.Controller.GetMemoryData()[1]);
+
+                memory.OctetsPerLine = 3;
+                at = memory.GetPositionFromCharIndex(memory.Text.IndexOf("77 56") + 2 * 24);
+                Raise(memory, "MouseClick", new MouseEventArgs(MouseButtons.Left, 1, at.X + 2, at.Y + 3, 0));
+                edit.Text = "99";
+                Raise(edit, "KeyDown", new KeyEventArgs(Keys.Enter));
+                Assert.Equal(0x99, ide.Controller.GetMemoryData()[16]);
             }
         }
 
         [Fact]
         public void UsrtTerminalTalksToTheProgram()
         {
+            string log = System.IO.Path.Combine(AssemblerTests.NewDirectory(), "log.txt");
             using (Ide ide = new Ide())
             {
                 DebugTests.Start(ide, "    CODE\n    MOV r0, #0x03\n    MOV 0x88, r0\nloop: MOV r1, 0x89\n    TST r1, #0x04\n    JZ loop\n    MOV r2, 0x8B\n    ADD r2, #1\n    MOV 0x8B, r2\n    JMP loop\n");
@@ -245,6 +258,10 @@ namespace MiniRiscIDE.Tests
                 ide.Form.UsrtPage.Controls.OfType<Button>().First(b => b.Text == "Send byte").PerformClick();
                 Ide.Pump(() => terminal.Text.Contains("1"));
                 Assert.Equal("ABC1", terminal.Text);
+                IdeTests.ChooseFile(log, "Save");
+                ide.Form.UsrtPage.Controls.OfType<CheckBox>().First(b => b.Text.StartsWith("Log")).Checked = true;
+                Key(terminal, 'C');
+                Ide.Pump(() => terminal.Text.Contains("D"));
 
                 ide.Form.UsrtPage.Controls.OfType<RadioButton>().First(b => b.Text == "Binary").Checked = true;
                 Assert.Equal("", terminal.Text);
@@ -255,6 +272,7 @@ namespace MiniRiscIDE.Tests
                 Assert.Equal("", terminal.Text);
                 ide.Click("breakButton");
             }
+            Assert.Equal("DB", System.IO.File.ReadAllText(log));
         }
     }
 }

@@ -171,6 +171,10 @@ namespace MiniRiscIDE.Tests
             Assert.True(s.InterruptCounter >= 2);
             Assert.True(s.Registers[15] >= 2);
             Assert.Equal(0x87, s.Registers[14] & 0x87);
+
+            s = Load("    CODE\n    MOV r0, #0x80\n    MOV 0x83, r0\n");
+            Step(s, 2);
+            Assert.Equal(0x00, s.GetInput(0x83));
         }
 
         [Fact]

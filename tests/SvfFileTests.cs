@@ -76,7 +76,8 @@ namespace MiniRiscIDE.Tests
             "RUNTEST DRPAUSE 5 TCK ENDSTATE IDLE;\r\n" +
             "RUNTEST 2E-3 SEC;\r\n" +
             "FREQUENCY 1.5E6 HZ;\r\n" +
-            "RUNTEST 10 TCK 1E-3 SEC MAXIMUM 2E-3 SEC;\r\n";
+            "RUNTEST 10 TCK 1E-3 SEC MAXIMUM 2E-3 SEC;\r\n" +
+            "RUNTEST IDLE 1E-3 SEC;\r\n";
 
         static readonly string[] Expected =
         {
@@ -95,6 +96,7 @@ namespace MiniRiscIDE.Tests
             "RUNTEST Pause_DR 2 Run_Test_Idle",
             "FREQUENCY 1500000",
             "RUNTEST Pause_DR 1500 Run_Test_Idle",
+            "RUNTEST Run_Test_Idle 1500 Run_Test_Idle",
         };
 
         static SVFFile Load(string text, List<int> progress = null)

@@ -1519,9 +1519,8 @@ namespace JTAG.SVF
                     default:
                         throw new SVFException("RUNTEST - Invalid run state.", buffer.LineNumber);
                 }
-                // After a run state the count is read as a plain integer, so decimals and
-                // exponents are not accepted there.
-                runTCKNo = GetIntegerNumber();
+                // After a run state the count or time is read as a real number, as without one.
+                runTCKNo = GetRealNumber();
             }
 
             kw = keywords.Contains(buffer, charsBefore, endChars);

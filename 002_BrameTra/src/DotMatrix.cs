@@ -75,7 +75,10 @@ namespace BrameTra
 			Brush darkBrush = new SolidBrush(colorDark);
 
 			if(!Enabled)
+			{
+				lightBrush.Dispose();
 				lightBrush = new SolidBrush(Color.Black);
+			}
 			
 			var padding = this.Padding;
 			pad_left = padding.Left;
@@ -96,6 +99,8 @@ namespace BrameTra
 				for(int j=0; j<7;j++)
 					e.Graphics.FillEllipse((pattern[i] & (1<<j)) != 0 ? lightBrush : darkBrush, pad_left + (4-i)*spacingX, pad_bottom + j*spacingY, elementWidth, elementWidth);
 			}
+			lightBrush.Dispose();
+			darkBrush.Dispose();
 		}
 		
 		/// <summary>

@@ -332,9 +332,9 @@ namespace BrameTra
 				// Clicking on a group's trailing '|' selects nothing.
 				if (x_ % (OctetLength + 1) == OctetLength) return -1;
 				x_ -= a;
-				// With spaces every byte takes 3 columns, and removing one in three makes the
-				// columns pair up as 2 per byte.
-				if (UseSpaces) x_ -= x_ / 3;
+				// With spaces every byte takes 3 columns within its group. Removing one in three
+				// there and the 7 spaces of each preceding group makes the columns pair up as 2 per byte.
+				if (UseSpaces) x_ -= x_ % OctetLength / 3 + a * 7;
 				ret = y_ * octetsPerLine * 8 + x_ / 2;
 			}
 			else
@@ -511,8 +511,6 @@ namespace BrameTra
 				if(modifyTextBoxCharIndex >= 0)
 				{					
 					Point p = GetPositionFromCharIndex(modifyTextBoxCharIndex);
-					p.X -= 3;
-					p.Y -= 3;
 					modifyTextBox.Location = p;
 				}
 			}

@@ -128,7 +128,7 @@ namespace BrameTra
 				for (int j = 0; j < 6; j++)
 				{
 					segPoints[i][j].X += Padding.Left;
-					segPoints[i][j].Y += Padding.Bottom;
+					segPoints[i][j].Y += Padding.Top;
 				}
 			}
 		}
@@ -172,7 +172,10 @@ namespace BrameTra
 			Brush darkBrush = new SolidBrush(colorDark);
 			
 			if(!Enabled)
+			{
+				lightBrush.Dispose();
 				lightBrush = new SolidBrush(Color.Black);
+			}
 			
 			e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
 			e.Graphics.PixelOffsetMode = PixelOffsetMode.Default;
@@ -184,7 +187,9 @@ namespace BrameTra
 			e.Graphics.FillPolygon((pat & 0x20) == 0x20 ? lightBrush : darkBrush, segPoints[5]);
 			e.Graphics.FillPolygon((pat & 0x40) == 0x40 ? lightBrush : darkBrush, segPoints[6]);
 			//Dot
-			e.Graphics.FillEllipse(((pat & 0x80) == 0x80 ? lightBrush : darkBrush), Padding.Left + gridWidth - 1, Padding.Bottom + gridHeight - (elementWidth - 1), elementWidth, elementWidth);
+			e.Graphics.FillEllipse(((pat & 0x80) == 0x80 ? lightBrush : darkBrush), Padding.Left + gridWidth - 1, Padding.Top + gridHeight - (elementWidth - 1), elementWidth, elementWidth);
+			lightBrush.Dispose();
+			darkBrush.Dispose();
 		}
 		
 		/// <summary>
@@ -224,7 +229,7 @@ namespace BrameTra
 			// Centre is the dot's drawn box plus half its width. Y uses -5+1 to match the box top
 			// at gridHeight-9.
 			diffX = Padding.Left + gridWidth - 1 + (elementWidth/2) -  x;
-			diffY = Padding.Bottom + gridHeight - (elementWidth/2) + 1 - y;
+			diffY = Padding.Top + gridHeight - (elementWidth/2) + 1 - y;
 			
 			return diffX*diffX + diffY*diffY < (elementWidth*elementWidth/4);
 		}

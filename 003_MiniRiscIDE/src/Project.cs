@@ -58,8 +58,8 @@ namespace MiniRisc_IDE
             // The file is overwritten, not appended, and uses the system's default ANSI code page.
             // Reading uses the same encoding, so non-ASCII text round-trips on the same machine.
             TextWriter tw = new StreamWriter(filePath, false, System.Text.Encoding.Default);
-            tw.Write(source);
-            tw.Close();
+            try { tw.Write(source); }
+            finally { tw.Close(); }
             // This is reached only after a successful write. If the write throws, the change flag
             // stays set.
             Changed = false;

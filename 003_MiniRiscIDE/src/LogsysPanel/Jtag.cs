@@ -92,7 +92,6 @@ namespace MiniRisc_IDE.LogsysPanel
         /// </summary>
         public void CloseDevice()
         {
-            isConfigured = false;
             if (programmerThread != null)
             {
                 if (programmerThread.IsAlive)
@@ -108,6 +107,8 @@ namespace MiniRisc_IDE.LogsysPanel
                     }
                 }
             }
+            // Cleared once the worker has ended, so it cannot set it again afterwards.
+            isConfigured = false;
             if (jtag != null)
             {
                 jtag.Close();
@@ -156,17 +157,14 @@ namespace MiniRisc_IDE.LogsysPanel
         }
 
         /// <summary>
-        /// A different product already open is closed first; the same product is reopened over the
-        /// existing fields without closing them.
+        /// A device already open is closed first, whatever its product, so its USB device and JTAG
+        /// objects are released before the new ones are opened.
         /// </summary>
         public void Connect(int deviceNumber)
         {
             if (currentDevice != null)
             {
-                if (deviceList[deviceNumber].ProductName != currentDevice.ProductName)
-                {
-                    CloseDevice();
-                }
+                CloseDevice();
             }
 
             int openDeviceResult = OpenDevice(deviceNumber);
@@ -188,10 +186,9 @@ namespace MiniRisc_IDE.LogsysPanel
             {
                 throw new ConnectionErrorException("Unable to switch on power.");
             }
-            // Query returns -1 on failure, which passes both checks below, so a failed chain scan
-            // does not stop Connect.
+            // Query returns -1 on failure, which is taken as an empty chain.
             int queryResult = Query();
-            if (queryResult == 0)
+            if (queryResult <= 0)
             {
                 throw new ConnectionErrorException("No devices in chain.");
             }
@@ -213,7 +210,9 @@ namespace MiniRisc_IDE.LogsysPanel
 
         private void UpdateDeviceList()
         {
-            Query();
+            // Query closes JTAG, so it waits while the programmer thread is using it.
+            if (programmerThread == null || !programmerThread.IsAlive)
+                Query();
         }
 
         /// <summary>
@@ -442,10 +441,10 @@ namespace MiniRisc_IDE.LogsysPanel
                     jtag.DREndState = TAPControllerState.Run_Test_Idle;
                     // 28-bit data word: the command nibble sits in data[3] and the 16-bit value in
                     // data[1..0]. Command 0x04 with value 1 is the breakpoint-enable write in
-                    // JtagCommunicator.
+                    // JtagCommunicator. Scans here go straight to JTAG, so a failed one fails the run.
                     data[3] = 0x04; data[2] = 0x00; data[1] = 0x00; data[0] = 0x01;
                     BeginOperation();
-                    ScanDR(data, 0, noData, 0, null, 0, null, 0, 28);
+                    jtag.ScanDR(data, 0, noData, 0, null, 0, null, 0, 28, ScanDRMode.DefaultOperation);
                     EndOperation();
                     jtag.Close();
                     jtag.TDOMode = TDOMode.OffAtShiftDRIR_ON_OTHERWISE;
@@ -479,15 +478,15 @@ namespace MiniRisc_IDE.LogsysPanel
                     // release it. This leaves the processor halted at its reset state.
                     data[3] = 0x03; data[2] = 0x00; data[1] = 0x00; data[0] = 0x01;
                     BeginOperation();
-                    ScanDR(data, 0, noData, 0, null, 0, null, 0, 28);       /* break */
+                    jtag.ScanDR(data, 0, noData, 0, null, 0, null, 0, 28, ScanDRMode.DefaultOperation);       /* break */
 
                     data[3] = 0x02; data[2] = 0x00; data[1] = 0x00; data[0] = 0x01;
-                    ScanDR(data, 0, noData, 0, null, 0, null, 0, 28);       /* reset */
+                    jtag.ScanDR(data, 0, noData, 0, null, 0, null, 0, 28, ScanDRMode.DefaultOperation);       /* reset */
 
                     Thread.Sleep(100);
 
                     data[0] = 0x00;
-                    ScanDR(data, 0, noData, 0, null, 0, null, 0, 28);       /* restart reset */
+                    jtag.ScanDR(data, 0, noData, 0, null, 0, null, 0, 28, ScanDRMode.DefaultOperation);       /* restart reset */
                     EndOperation();
                 }
 

@@ -2029,7 +2029,7 @@ namespace MiniRISCv2Assembler.Assembler
                                     } else {
                                         dataMemoryAddress = (Int32)lexicalAnalyzer.SymbolValue;
                                     }
-                                } else if (currentSection == SectionType.Data) {
+                                } else if (currentSection == SectionType.Data && !isDef) {
                                     ++dataMemoryAddress;
                                 }
                             }

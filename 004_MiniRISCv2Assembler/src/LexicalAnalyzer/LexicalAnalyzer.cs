@@ -177,6 +177,7 @@ namespace MiniRISCv2Assembler.LexicalAnalyzer
             //  Close previously opened file
             if (this.sourceFile != null)
                 this.sourceFile.Close();
+            this.sourceFile = null;
 
             // Open assembly source file
             try
@@ -345,8 +346,9 @@ namespace MiniRISCv2Assembler.LexicalAnalyzer
             if (this.sourceFile == null)
                 throw new InvalidOperationException("No assembly source file is opened.");
 
-            // Reset the file pointer
+            // Reset the file pointer, and drop what the reader had already buffered
             this.sourceFile.BaseStream.Seek(0, SeekOrigin.Begin);
+            this.sourceFile.DiscardBufferedData();
 
             // Initialize line number and state
             this.lineNumber = 0;

@@ -166,15 +166,15 @@ namespace MiniRisc_IDE.LogsysPanel.Communication
         private void RefreshCounters()
         {
             SendCommand(SELECT_DATA_COMMAND, 0x00, RD_INST_CNT_HIGH);
-            // Only byte 0 of each half is used. The two halves are joined as high<<16 | low, for
-            // example high 1 and low 5 give 65541.
-            instructionCounter = SendCommand(RD_COMMAND, 0x00, 0x0)[0];
+            // Each half is the 16-bit value in bytes 1..0, as for the stack top. The two halves are
+            // joined as high<<16 | low, for example high 1 and low 5 give 65541.
+            instructionCounter = BitConverter.ToUInt16(SendCommand(RD_COMMAND, 0x00, 0x0), 0);
             SendCommand(SELECT_DATA_COMMAND, 0x00, RD_INST_CNT_LOW);
-            instructionCounter = (instructionCounter << 16) | (SendCommand(RD_COMMAND, 0x00, 0x0)[0]);
+            instructionCounter = (instructionCounter << 16) | BitConverter.ToUInt16(SendCommand(RD_COMMAND, 0x00, 0x0), 0);
             SendCommand(SELECT_DATA_COMMAND, 0x00, RD_IT_CNT_HIGH);
-            interruptCounter = SendCommand(RD_COMMAND, 0x00, 0x0)[0];
+            interruptCounter = BitConverter.ToUInt16(SendCommand(RD_COMMAND, 0x00, 0x0), 0);
             SendCommand(SELECT_DATA_COMMAND, 0x00, RD_IT_CNT_LOW);
-            interruptCounter = (interruptCounter << 16) | (SendCommand(RD_COMMAND, 0x00, 0x0)[0]);
+            interruptCounter = (interruptCounter << 16) | BitConverter.ToUInt16(SendCommand(RD_COMMAND, 0x00, 0x0), 0);
         }
 
         private void RefreshFlags()
@@ -549,13 +549,13 @@ namespace MiniRisc_IDE.LogsysPanel.Communication
         }
 
         /// <summary>
-        /// A 0-then-1 write on the clear command resets both counters.
+        /// A 1-then-0 write on the clear command pulses it, which resets both counters.
         /// </summary>
         public override void ClearCounters()
         {
             BeginOperation();
-            SendCommand(CL_COUNTER_COMMAND, 0x0, 0x0);
             SendCommand(CL_COUNTER_COMMAND, 0x0, 0x1);
+            SendCommand(CL_COUNTER_COMMAND, 0x0, 0x0);
             EndOperation();
             RefreshState();
         }

@@ -28,12 +28,13 @@ namespace MiniRisc_IDE.LogsysPanel.Programming
         }
 
         /// <summary>
-        /// Marks the communicator as running once JTAG reports that programming finished. The
+        /// Marks the communicator as running once JTAG reports that programming succeeded. The
         /// controller must already be set.
         /// </summary>
         private void ProgrammingDone(bool success)
         {
-            controller.SetRunning();
+            if (success)
+                controller.SetRunning();
         }
 
         public void SetController(Controller c) { this.controller = c; }

@@ -53,25 +53,35 @@ namespace MiniRisc_IDE.LogsysPanel.Serial
                 usrt.Timeouts = ts;
                 usrt.Open();
                 viewEnableDelegate(true);
-                usrt.BeginRead(usrtReadData, 0, usrtReadData.Length, USRTReadCompleted, null);
+                usrt.BeginRead(usrtReadData, 0, usrtReadData.Length, USRTReadCompleted, usrt);
 
             }
         }
 
         /// <summary>
         /// Runs on an I/O thread and re-arms the read after every completion. updateDelegate is
-        /// called on that thread, and an error here after Close ends the loop.
+        /// called on that thread. The read carries its own port, and once that port is closed or
+        /// replaced the loop ends.
         /// </summary>
         private void USRTReadCompleted(IAsyncResult ar)
         {
-            int bytesRead = usrt.EndRead(ar);
-            if (bytesRead > 0)
+            SerialPort port = (SerialPort)ar.AsyncState;
+            try
             {
-                byte[] dataRead = new byte[bytesRead];
-                Array.Copy(usrtReadData, dataRead,dataRead.Length);
-                updateDelegate(dataRead);
+                int bytesRead = port.EndRead(ar);
+                if (bytesRead > 0)
+                {
+                    byte[] dataRead = new byte[bytesRead];
+                    Array.Copy(usrtReadData, dataRead,dataRead.Length);
+                    updateDelegate(dataRead);
+                }
+                if (port == usrt)
+                    port.BeginRead(usrtReadData, 0, usrtReadData.Length, USRTReadCompleted, port);
             }
-            usrt.BeginRead(usrtReadData, 0, usrtReadData.Length, USRTReadCompleted, null);
+            catch (Exception)
+            {
+                // A port closed under the pending read fails it, which ends the loop.
+            }
         }
 
         /// <summary>
@@ -97,20 +107,26 @@ namespace MiniRisc_IDE.LogsysPanel.Serial
         {
             byte[] bytes = o as byte[];
             int sent = 0;
+            // The port is kept for the whole message, so a Close meanwhile ends the sending
+            // instead of reaching a cleared field.
+            SerialPort port = usrt;
 
             // Every 10 ms it writes as much as fits, capped at what is left. For example, with 100
             // bytes left and 40 free, it writes 40.
             while (sent < bytes.Length)
             {
                 Thread.Sleep(10);
-                int availableSpace = usrt.TxBufferSize - usrt.BytesInTxBuffer;
+                if (port != usrt)
+                    return;
+                int availableSpace = port.TxBufferSize - port.BytesInTxBuffer;
                 if ((sent + availableSpace) >= bytes.Length)
                 {
                     availableSpace = bytes.Length - sent;
                 }
                 if (availableSpace > 0)
                 {
-                    usrt.Write(bytes, sent , availableSpace);
+                    try { port.Write(bytes, sent , availableSpace); }
+                    catch (Exception) { return; }
                     sent += availableSpace;
                 }
             }

@@ -27,10 +27,12 @@ namespace MiniRisc_IDE.Peripherals.Mapping
         {
             try
             {
-                StreamReader reader = new StreamReader("templates\\register-mapping.xml");
-                XmlSerializer parser = new XmlSerializer(typeof(PeripheralMapping));
-                mapping = parser.Deserialize(reader) as PeripheralMapping;
-                initialized = true;
+                using (StreamReader reader = new StreamReader("templates\\register-mapping.xml"))
+                {
+                    XmlSerializer parser = new XmlSerializer(typeof(PeripheralMapping));
+                    mapping = parser.Deserialize(reader) as PeripheralMapping;
+                    initialized = true;
+                }
             }
             catch { }
         }

@@ -172,12 +172,14 @@ namespace MiniRisc_IDE.Peripherals.View
             byte btVal = (peripheral as Controlling.PushButton).Data[0];
             byte ieVal = (peripheral as Controlling.PushButton).Data[1];
             byte ifVal = (peripheral as Controlling.PushButton).Data[2];
+            changing = true;
             buttonValueTextBox.Text = btVal.ToString("X2");
             ieValueTextBox.Text = ieVal.ToString("X2");
             ifValueTextBox.Text = ifVal.ToString("X2");
             SetCheckboxValue(buttons, btVal);
             SetCheckboxValue(interrupEnable, ieVal);
             SetCheckboxValue(interrupFlag, ifVal);
+            changing = false;
 
         }
 

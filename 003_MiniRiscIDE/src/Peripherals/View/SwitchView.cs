@@ -81,12 +81,14 @@ namespace MiniRisc_IDE.Peripherals.View
         {
             // Only the first data entry is used, because Switch registers a single address.
             byte v = ((peripheral as Controlling.Switch).Data).ElementAt(0).Value;
+            changing = true;
             numValue.Text = v.ToString("X2");
             for (int i = 0; i < 8; i++)
             {
                 switches[i].Checked = v % 2 == 1 ? true : false;
                 v >>= 1;
             }
+            changing = false;
         }
 
         public override void Enable()

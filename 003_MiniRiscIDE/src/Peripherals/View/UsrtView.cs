@@ -35,6 +35,7 @@ namespace MiniRisc_IDE.Peripherals.View
             // throw, so the caller must pass a TextBox.
             terminal = tb as TextBox;
             terminal.KeyPress += new KeyPressEventHandler(TerminalKeyPress);
+            terminal.Disposed += new EventHandler(TerminalDisposed);
 
             Panel parent = this.parent as Panel;
 
@@ -256,7 +257,7 @@ namespace MiniRisc_IDE.Peripherals.View
             ofd.ShowDialog();
 
             // An empty FileName means the dialog was cancelled. Only .txt files are sent.
-            if (ofd.FileName != "" && ofd.FileName.EndsWith(".txt"))
+            if (ofd.FileName != "" && ofd.FileName.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
             {
                 input = new StreamReader(ofd.FileName, Encoding.Default);
 
@@ -269,6 +270,18 @@ namespace MiniRisc_IDE.Peripherals.View
                     // The file text is echoed in one piece, not through the key handler.
                     AppendText(terminal, str);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Closing the window closes an open log, so the text still buffered reaches the file.
+        /// </summary>
+        private void TerminalDisposed(Object sender, EventArgs e)
+        {
+            if (output != null)
+            {
+                output.Close();
+                output = null;
             }
         }
 
@@ -286,7 +299,7 @@ namespace MiniRisc_IDE.Peripherals.View
                 dlg.CheckPathExists = true;
                 dlg.ShowDialog();
                 
-                if (dlg.FileName != "" && dlg.FileName.EndsWith(".txt"))
+                if (dlg.FileName != "" && dlg.FileName.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
                 {
                     output = new StreamWriter(dlg.FileName,false);
                 }

@@ -81,7 +81,9 @@ namespace MiniRisc_IDE.Simulator.PeripheralImpl
             }
             else // control reg
             {
-                byte returnValue = state;
+                // Bit 7 holds the stored enable, so it is cleared and then set only for a pending
+                // interrupt.
+                byte returnValue = (byte)(state & ~TIE);
                 if (HasInterrupt())
                 {
                     returnValue |= TIT;
