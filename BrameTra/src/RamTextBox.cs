@@ -319,28 +319,28 @@ namespace BrameTra
 
 		private int GetBytePosition(int x, int y)
 		{
-			int y_ = GetLineIndex(x, y);
-			int x_ = GetCharIndex(x, y);
+			int line = GetLineIndex(x, y);
+			int column = GetCharIndex(x, y);
 			int ret = -1;
 
 			// Rejects the address column, positions past the ASCII part and the header rows.
-			if (x_ < 0 || x_ >= lineLength - (addressWidth + 1) || y_ < 0) return -1;
+			if (column < 0 || column >= lineLength - (addressWidth + 1) || line < 0) return -1;
 
-			int a = x_ / (OctetLength + 1);
-			if (a < octetsPerLine)
+			int groupIndex = column / (OctetLength + 1);
+			if (groupIndex < octetsPerLine)
 			{
 				// Clicking on a group's trailing '|' selects nothing.
-				if (x_ % (OctetLength + 1) == OctetLength) return -1;
-				x_ -= a;
+				if (column % (OctetLength + 1) == OctetLength) return -1;
+				column -= groupIndex;
 				// With spaces every byte takes 3 columns within its group. Removing one in three
 				// there and the 7 spaces of each preceding group makes the columns pair up as 2 per byte.
-				if (UseSpaces) x_ -= x_ % OctetLength / 3 + a * 7;
-				ret = y_ * octetsPerLine * 8 + x_ / 2;
+				if (UseSpaces) column -= column % OctetLength / 3 + groupIndex * 7;
+				ret = line * octetsPerLine * 8 + column / 2;
 			}
 			else
 			{
-				x_ -= octetsPerLine * (OctetLength + 1);
-				ret = y_ * octetsPerLine * 8 + x_;
+				column -= octetsPerLine * (OctetLength + 1);
+				ret = line * octetsPerLine * 8 + column;
 			}
 			// Cells padded out on the last partial line map past the data and are rejected.
 			if (ret >= ByteCount) return -1;
@@ -380,7 +380,7 @@ namespace BrameTra
 			// Inverse of GetBytePosition: it turns selectedByte back into a character index in
 			// Text. Both must change together.
 			int ci = selectedByte / (octetsPerLine * 8) * (lineLength + 2) + (addressWidth + 1);//jump to position of byte
-			int ci2;
+			int byteInLine;
 
 			ci += 2 * (addressWidth + 3 + octetsPerLine * (OctetLength + 1));//jump over two headers
 			
@@ -390,8 +390,8 @@ namespace BrameTra
 			{
 				if (UseSpaces)
 				{
-					ci2 = selectedByte % (octetsPerLine * 8);
-					ci += ci2 - ci2 / 8;
+					byteInLine = selectedByte % (octetsPerLine * 8);
+					ci += byteInLine - byteInLine / 8;
 				}
 				// Adds one '|' per preceding group and two hex digits per preceding byte. With
 				// UseSpaces the step above has already added the separators within each group.

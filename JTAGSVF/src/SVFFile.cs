@@ -778,7 +778,7 @@ namespace JTAG.SVF
             for (int i = 0; i < numChars; i++)
             {
                 // The second pass reads exactly numChars bytes and stops before the terminator.
-                t += ((int)(buffer.GetByte() - '0')) * mult;
+                t += (buffer.GetByte() - '0') * mult;
                 mult /= 10;
             }
 
@@ -1008,7 +1008,7 @@ namespace JTAG.SVF
             // Full bytes are set to 0xFF. The remaining bits go into the low end of the last byte,
             // which matches the bit order GetHexData uses.
             for (int i = 0; i < bitLength / 8; i++)
-                data[i] = (byte)0xFF;
+                data[i] = 0xFF;
             if (bitLength % 8 != 0)
             {
                 // For 12 bits: data[0] = 0xFF, and the loop below builds 0x0F in data[1].

@@ -1366,7 +1366,7 @@ namespace MiniRISCv2Assembler.Assembler
 		        break;
 	        }
 
-            WriteProgramMemory(isTypeA, opcode, (Int32)rX, (Int32)operand);
+            WriteProgramMemory(isTypeA, opcode, rX, (Int32)operand);
         }
 
         /// <summary>
@@ -2234,8 +2234,8 @@ namespace MiniRISCv2Assembler.Assembler
                                                         Encoding.Unicode))
             {
                 // Program memory.
-                output.Write((Int32)1);
-                output.Write((Int32)programMemory.Length);
+                output.Write(1);
+                output.Write(programMemory.Length);
                 for (Int32 i = 0; i < programMemory.Length; ++i) {
                     // The UInt16 cast is lossless, because the fill loop in Assemble left only
                     // values 0..0xFFFF.
@@ -2243,16 +2243,16 @@ namespace MiniRISCv2Assembler.Assembler
                 }
 
                 // Data memory.
-                output.Write((Int32)2);
-                output.Write((Int32)dataMemory.Length);
+                output.Write(2);
+                output.Write(dataMemory.Length);
                 for (Int32 i = 0; i < dataMemory.Length; ++i) {
                     // Data cells are 0..255 after the zero fill.
                     output.Write((Byte)dataMemory[i]);
                 }
 
                 // Symbols.
-                output.Write((Int32)3);
-                output.Write((Int32)symbolTable.Count);
+                output.Write(3);
+                output.Write(symbolTable.Count);
                 foreach (String symbolName in symbolTable.Keys) {
                     SymbolTableItem symbol = symbolTable[symbolName];
 
@@ -2261,19 +2261,19 @@ namespace MiniRISCv2Assembler.Assembler
                     output.Write((Int32)symbol.SymbolType);
                     // Values are stored as Int64 so that DEF identifiers keep their full parsed
                     // value.
-                    output.Write((Int64)symbol.SymbolValue);
+                    output.Write(symbol.SymbolValue);
                 }
 
                 // Program memory line number mapping.
-                output.Write((Int32)4);
-                output.Write((Int32)prgMemLineNumber.Length);
+                output.Write(4);
+                output.Write(prgMemLineNumber.Length);
                 for (Int32 i = 0; i < prgMemLineNumber.Length; ++i) {
                     // Unused program locations keep -1 as their line number.
-                    output.Write((Int32)prgMemLineNumber[i]);
+                    output.Write(prgMemLineNumber[i]);
                 }
 
                 // End of data.
-                output.Write((Int32)0);
+                output.Write(0);
             }
         }
     }

@@ -644,7 +644,7 @@ namespace MiniRISCv2Assembler.LexicalAnalyzer
                     ErrorMsg("Invalid character constant.");
                 this.currentPos++;
                 this.symbolType = (this.symbolType == SymbolType.Hash ? SymbolType.Constant : SymbolType.Number);
-                this.symbolValue = (int)ch;
+                this.symbolValue = ch;
                 this.symbolString = new string(ch, 1);
                 return;
             }

@@ -63,7 +63,6 @@ namespace MiniRisc_IDE.Compilation
 
         public bool Compile(string path)
         {
-            string directory = Path.GetDirectoryName(path);
             string fileName = Path.GetFileNameWithoutExtension(path);
 
             if (Assemble(path))

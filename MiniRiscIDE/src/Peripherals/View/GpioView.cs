@@ -37,12 +37,12 @@ namespace MiniRisc_IDE.Peripherals.View
 
             port = new CheckBox[pinNum];
 
-            Label lbl1 = new Label();
-            lbl1.Text = "DO";
-            lbl1.Top = 15;
-            lbl1.Left = 5;
-            lbl1.AutoSize = true;
-            containerBox.Controls.Add(lbl1);
+            Label outLabel = new Label();
+            outLabel.Text = "DO";
+            outLabel.Top = 15;
+            outLabel.Left = 5;
+            outLabel.AutoSize = true;
+            containerBox.Controls.Add(outLabel);
 
             for (int i = 0; i < port.Length; i++)
             {
@@ -74,12 +74,12 @@ namespace MiniRisc_IDE.Peripherals.View
 
             pin = new CheckBox[pinNum];
 
-            Label lbl2 = new Label();
-            lbl2.Text = "DI";
-            lbl2.Top = 35;
-            lbl2.Left = 5;
-            lbl2.AutoSize = true;
-            containerBox.Controls.Add(lbl2);
+            Label inLabel = new Label();
+            inLabel.Text = "DI";
+            inLabel.Top = 35;
+            inLabel.Left = 5;
+            inLabel.AutoSize = true;
+            containerBox.Controls.Add(inLabel);
 
             for (int i = 0; i < pin.Length; i++)
             {
@@ -111,12 +111,12 @@ namespace MiniRisc_IDE.Peripherals.View
 
             dir = new CheckBox[pinNum];
 
-            Label lbl3 = new Label();
-            lbl3.Text = "DR";
-            lbl3.Top = 55;
-            lbl3.Left = 5;
-            lbl3.AutoSize = true;
-            containerBox.Controls.Add(lbl3);
+            Label directionLabel = new Label();
+            directionLabel.Text = "DR";
+            directionLabel.Top = 55;
+            directionLabel.Left = 5;
+            directionLabel.AutoSize = true;
+            containerBox.Controls.Add(directionLabel);
 
             for (int i = 0; i < dir.Length; i++)
             {

@@ -137,7 +137,7 @@ namespace MiniRisc_IDE.Simulator.PeripheralImpl
         {
             // Reset keeps the count, prescaler and TOUT, and clears only enable, repeat and
             // interrupt enable.
-            byte mask = (byte)(TIE | TREP | TEN);
+            byte mask = TIE | TREP | TEN;
             state &= unchecked( (byte)~mask );
         }
     }

@@ -126,30 +126,30 @@ namespace MiniRisc_IDE.Simulator.PeripheralImpl
 
         public override Boolean HasInterrupt()
         {
-            Boolean f0 = false;
-            Boolean f1 = false;
-            Boolean f2 = false;
-            Boolean f3 = false;
+            Boolean rxFull = false;
+            Boolean rxNotEmpty = false;
+            Boolean txNotFull = false;
+            Boolean txEmpty = false;
 
             // An interrupt is raised at the level of the condition, not on an edge. It stays
             // asserted until the FIFO state changes or the enable bit is cleared.
             if ((this.ie & RXFULL) != 0 && readFifo.IsFull())
             {
-                f0 = true;
+                rxFull = true;
             }
             if ((this.ie & RXNE) != 0 && !readFifo.IsEmpty())
             {
-                f1 = true;
+                rxNotEmpty = true;
             }
             if ((this.ie & TXNF) != 0 && !writeFifo.IsFull())
             {
-                f2 = true;
+                txNotFull = true;
             }
             if ((this.ie & TXEMPTY) != 0 && writeFifo.IsEmpty())
             {
-                f3 = true;
+                txEmpty = true;
             }
-            return f0 || f1 || f2 || f3;
+            return rxFull || rxNotEmpty || txNotFull || txEmpty;
         }
 
         public override void StepCycles(Int32 count)
@@ -179,7 +179,7 @@ namespace MiniRisc_IDE.Simulator.PeripheralImpl
                         {
                             // At most one byte is sent to the panel each frame, and only while
                             // TXEN is set and a handler is attached.
-                            updateDelegate( new byte[] { (byte)writeFifo.Read() } );
+                            updateDelegate( new byte[] { writeFifo.Read() } );
                         }
                     }
                 }
