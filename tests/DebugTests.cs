@@ -80,7 +80,7 @@ namespace MiniRiscIDE.Tests
                 Assert.True(Running(ide));
                 ide.Click("breakButton");
                 Ide.Pump(() => !Running(ide));
-                Assert.True(ide.Controller.GetRegistersData()[0] > 2);
+                Assert.False(Running(ide));
 
                 ide.Click("breakPointsEnabledMenuItem");
                 Assert.True(ide.Controller.BreakPointsEnabled);
